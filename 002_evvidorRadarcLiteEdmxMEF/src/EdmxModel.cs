@@ -81,9 +81,7 @@ namespace evvidor.RadarcLite.EdmxMEF
                     {                      
                         try
                         {      
-                            // Each parse replaces the list, so with several model files only the
-                            // last one returned by Directory.GetFiles ends up in the model.
-                            containers = EdmxHelper.Parse(fileName);
+                            containers.AddRange(EdmxHelper.Parse(fileName));
                         }
                         catch (Exception)
                         {
