@@ -126,6 +126,12 @@ namespace evvidor.RadarcLite.EdmxMEF.Tests
                 File.SetLastWriteTime(folder.File("Shop.edmx"), DateTime.Now.AddMinutes(1));
 
                 Assert.Equal(new[] { "Invoice", "Root" }, model.GetElements(folder.Path).Select(e => e.ElementName()));
+
+                using (ModelFolder older = new ModelFolder())
+                {
+                    File.SetLastWriteTime(older.File("Shop.edmx"), DateTime.Now.AddDays(-1));
+                    Assert.Equal(3, ((EdmxRoot)model.GetRoot(older.Path)).Entities.Count);
+                }
             }
         }
 
@@ -193,6 +199,18 @@ namespace evvidor.RadarcLite.EdmxMEF.Tests
                 Assert.Equal("1", model.GetElementPropertyValue(folder.Path, "Customer", "Entity", "Keys.Count"));
                 Assert.Equal("3", model.GetElementPropertyValue(folder.Path, "Root", "EdmxRoot", "Entities.Count"));
                 Assert.Equal("", model.GetElementPropertyValue(folder.Path, "Customer", "Entity", "Keys.Length"));
+                Assert.Equal("", new UnnamedStructureModel().GetElementPropertyValue(folder.Path, "Address", "Structure", "Name"));
+            }
+        }
+
+        /// <summary>
+        /// Answers every search with a complex type whose name is null.
+        /// </summary>
+        class UnnamedStructureModel : EdmxModel
+        {
+            public override object SearchElement(string ModelPath, string ElementName, string ElementType)
+            {
+                return new Structure();
             }
         }
 

@@ -118,8 +118,8 @@ namespace evvidor.Radarc.DSLs.Domain.MEF
 
         /// <summary>
         /// Walks one segment per call and consumes the list it is given. Returns an empty string
-        /// when the list is empty, the object is null, or a segment names no public property on the
-        /// object's runtime type.
+        /// when the list is empty, the object or the final value is null, or a segment names no
+        /// public property on the object's runtime type.
         /// </summary>
         private string FindProperty(object obj, List<string> properties)
         {
@@ -154,7 +154,7 @@ namespace evvidor.Radarc.DSLs.Domain.MEF
                 if (propInfo == null)
                     return value;
 
-                value = propInfo.GetValue(obj, null).ToString();
+                value = Convert.ToString(propInfo.GetValue(obj, null));
                 return value;
             }
         }

@@ -17,10 +17,11 @@ namespace evvidor.RadarcLite.EdmxMEF
     public class EdmxModel : AbstractDSLMEF
     {   
         /// <summary>
-        /// Caches the parsed root with the newest file write time seen when it was built;
-        /// DateTime.MinValue with a null root means nothing is cached yet.
+        /// Caches the parsed root of the folder cachedPath with the newest file write time seen
+        /// before it was built; DateTime.MinValue with a null root means nothing is cached yet.
         /// </summary>
         private KeyValuePair<DateTime, EdmxRoot> cachedRoot = new KeyValuePair<DateTime, EdmxRoot>(DateTime.MinValue, null);
+        private string cachedPath;
         public string test="";
 
         public override string GetName()
@@ -68,9 +69,10 @@ namespace evvidor.RadarcLite.EdmxMEF
         public override IParticipantMEF GetRoot(string ModelPath)
         {
             EdmxRoot edmxRoot = null;
-            // Reparses when any file in the folder is newer than the cached time, or when nothing
-            // has been cached.
-            if (cachedRoot.Key < GetLastModifiedTime(ModelPath) || cachedRoot.Value == null)
+            // Reparses when any file in the folder is newer than the cached time, when nothing
+            // has been cached, or when the cached root is another folder's.
+            DateTime lastModifiedTime = GetLastModifiedTime(ModelPath);
+            if (cachedRoot.Key < lastModifiedTime || cachedRoot.Value == null || cachedPath != ModelPath)
             {
                 List<Container> containers = new List<Container>();
                 // For each file of the path with edmx extension adds to model
@@ -94,9 +96,10 @@ namespace evvidor.RadarcLite.EdmxMEF
                 }
      
              edmxRoot = new EdmxRoot(containers);
-             // The folder time is read again after parsing, so a file written during the parse is
-             // not picked up until it changes once more.
-             cachedRoot = new KeyValuePair<DateTime, EdmxRoot>(GetLastModifiedTime(ModelPath), edmxRoot);
+             // The folder time is the one read before parsing, so a file written during the parse
+             // is picked up on the next call.
+             cachedRoot = new KeyValuePair<DateTime, EdmxRoot>(lastModifiedTime, edmxRoot);
+             cachedPath = ModelPath;
             }
             else
             {

@@ -78,7 +78,7 @@ namespace evvidor.RadarcLite.EdmxMEF
                             List<char> accents = new List<char> {'à', 'á', 'â', 'ã', 'ä', 'å', 'ç', 'é', 'è', 'ê', 'ë', 'ì', 'í', 'î', 'ï', 'ñ', 'ò', 'ó', 'ô', 'ö', 'õ', 'ù', 'ú', 'û', 'ü', 'ý', 'ÿ'};
                             // The space test sits inside the accent loop, so a name with a space
                             // is flagged as long as the accent list is not empty.
-                            return this.EdmxRoot.Entities.SelectMany(e=> e.Entity.Scalars.Where(sc=> accents.Exists(a=> sc.Name.Contains(a) || sc.Name.Contains(' ')))).Select(s=> s.Name);                    
+                            return this.EdmxRoot.Entities.SelectMany(e=> e.Entity.Scalars.Where(sc=> accents.Exists(a=> sc.Name.ToLowerInvariant().Contains(a) || sc.Name.Contains(' ')))).Select(s=> s.Name);                    
                         }),
 
                 new ValidationRule(                    
@@ -94,7 +94,7 @@ namespace evvidor.RadarcLite.EdmxMEF
                     ()=> {
                             List<char> accents = new List<char> {'à', 'á', 'â', 'ã', 'ä', 'å', 'ç', 'é', 'è', 'ê', 'ë', 'ì', 'í', 'î', 'ï', 'ñ', 'ò', 'ó', 'ô', 'ö', 'õ', 'ù', 'ú', 'û', 'ü', 'ý', 'ÿ'};
                             return this.EdmxRoot.Entities
-                            .Where(e=> accents.Exists(a=> e.Entity.Name.Contains(a) || e.Entity.Name.Contains(' ')) )
+                            .Where(e=> accents.Exists(a=> e.Entity.Name.ToLowerInvariant().Contains(a) || e.Entity.Name.Contains(' ')) )
                             .Select(ent=> ent.Entity.Name); }
                     ),
 
