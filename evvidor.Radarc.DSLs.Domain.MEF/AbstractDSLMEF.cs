@@ -71,15 +71,12 @@ namespace evvidor.Radarc.DSLs.Domain.MEF
         public string GetElementPropertyValue(string modelPath, string elementName, string elementType,
                                               string propertyName)
         {
-            string value = "";
             // The element may be null, in which case FindProperty returns an empty string.
             object elem = SearchElement(modelPath, elementName, elementType);
             // Splitting "Owner.Address.City" gives ["Owner", "Address", "City"]; each segment is
             // resolved against the value returned by the previous one.
             List<string> props = new List<string>(propertyName.Split('.'));
-            value = FindProperty(elem, props);
-
-            return value;
+            return FindProperty(elem, props);
         }
 
         /// <summary>
@@ -141,12 +138,12 @@ namespace evvidor.Radarc.DSLs.Domain.MEF
                     return value;
 
                 // A null intermediate value ends the walk with an empty string on the next call.
-                object obj1 = propInfo.GetValue(obj, null);
+                object propValue = propInfo.GetValue(obj, null);
 
                 // This removes the first occurrence, which is index 0, so the next call sees the
                 // remaining path.
                 properties.Remove(prop);
-                return FindProperty(obj1, properties);
+                return FindProperty(propValue, properties);
             }
             else
             {

@@ -110,19 +110,14 @@ namespace evvidor.RadarcLite.EdmxMEF
 
         public override object SearchElement(string ModelPath, string ElementName, string ElementType)
         {
-            EdmxRoot edmxRoot;
-
-            edmxRoot = this.GetRoot(ModelPath) as EdmxRoot;
+            EdmxRoot edmxRoot = this.GetRoot(ModelPath) as EdmxRoot;
             if (edmxRoot == null) return null;
 
             // Only the type "EdmxRoot" returns the root; any other type is looked up among the
             // root entities by exact, case-sensitive name.
             if (ElementType == "EdmxRoot") return edmxRoot;
             else {               
-                Entity entity = edmxRoot.GetRootEntities().Find(e => e.Name ==ElementName);
-                if (entity != null)
-                    return entity;
-                else return null;                
+                return edmxRoot.GetRootEntities().Find(e => e.Name ==ElementName);
             }
         }
 
